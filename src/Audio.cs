@@ -1,0 +1,163 @@
+using NAudio.CoreAudioApi;
+using NAudio.Wave;
+using System;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace PIAudioClient
+{
+    class Audio
+    {
+        /// <summary>
+        /// Sized so that one full packet fits the socket send buffer set in _start.
+        /// </summary>
+        private const int PACKET_SIZE = 19200;
+        private string address;
+        private int port;
+        private TcpClient client;
+        private NetworkStream stream;
+        private WasapiLoopbackCapture sourceStream;
+        private bool isRunning;
+        private int volume = 80;
+        private byte[] packet = new byte[PACKET_SIZE];
+
+        public Audio( string address, int port )
+        {
+            this.address = address;
+            this.port = port;
+        }
+
+        public void start()
+        {
+            isRunning = true;
+            _start();
+        }
+
+        private void _start()
+        {
+            try
+            {
+                // Muted before connecting; any failure below runs _stop, which unmutes again.
+                setMute(true);
+                client = new TcpClient();
+                client.SendBufferSize = PACKET_SIZE;
+                client.Connect(address, port);
+                stream = client.GetStream();
+                // DataAvailable reads samples as 32-bit floats, so this relies on the loopback
+                // capture delivering float samples.
+                sourceStream = new WasapiLoopbackCapture();
+                sourceStream.DataAvailable += new EventHandler<WaveInEventArgs>(DataAvailable);
+                sourceStream.StartRecording();
+            }
+            catch( Exception )
+            {
+                _stop();
+                return;
+            }
+        }
+        public void stop()
+        {
+            isRunning = false;
+            _stop();
+        }
+
+        private void _stop()
+        {
+            // The first step that throws ends the cleanup, and every later step is skipped.
+            try
+            {
+                setMute(false);
+                sourceStream.StopRecording();
+                sourceStream.Dispose();
+                stream.Close();
+                stream.Dispose();
+                client.Close();
+            }
+            catch( Exception )
+            {
+                return;
+            }
+            
+        }
+
+        private static void setMute( bool value )
+        {
+            var enumerator = new MMDeviceEnumerator();
+            var device = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+            device.AudioEndpointVolume.Mute = value;
+        }
+
+        public void setVolume( int volume )
+        {
+            this.volume = volume;
+        }
+        public int getVolume()
+        {
+            return volume;
+        }
+
+        private void DataAvailable(object sender, WaveInEventArgs e)
+        {
+            // Buffers arriving while disconnected are dropped, not queued.
+            if( !client.Connected )
+            {
+                return;
+            }
+            // Bytes per sample of one channel. For stereo float, BlockAlign 8 / 2 channels gives
+            // 4, so every channel's sample is converted in interleaved order.
+            int step = sourceStream.WaveFormat.BlockAlign / sourceStream.WaveFormat.Channels;
+            int packetPos = 0;
+            int bytes = 0;
+            int bytesrecorded = e.BytesRecorded;
+            while( bytes < bytesrecorded )
+            {
+
+                float floatSample = BitConverter.ToSingle(e.Buffer, bytes);
+                // At volume 80 the scale is 26214.4, so a sample of 0.5 becomes 13107.
+                short shortSample = (short)(floatSample * (32768f * (volume / 100.0f)));
+
+                // Flushes before writing, so a full packet is sent only when another sample needs
+                // room. The packet length is even, so both bytes of a sample always fit.
+                if ( packetPos == packet.Length )
+                {
+                    send(packet, 0, packetPos);
+                    packetPos = 0;
+                }
+                // Low byte first: little-endian 16-bit PCM.
+                packet[packetPos] = (byte)(shortSample & 0xFF);
+                packet[packetPos + 1] = (byte)(shortSample >> 8);
+                packetPos += 2;
+
+                bytes += step;
+
+            }
+            // Sends the partial packet left over from this buffer.
+            if (packetPos != 0)
+            {
+                send(packet, 0, packetPos);
+            }
+        }
+
+        public void send( byte[] packet, int offset, int length )
+        {
+            try
+            {
+                stream.Write(packet, offset, length);
+            } 
+            catch (Exception )
+            {
+                // The reconnect runs off the thread that raised the write error. If stop() has
+                // cleared isRunning first, no restart happens.
+                new Thread(() =>
+                {
+                    if( !isRunning )
+                    {
+                        return;
+                    }
+                    _stop();
+                    _start();
+                }).Start();
+            }
+        }
+    }
+}
