@@ -88,5 +88,89 @@ namespace PIAudioClient.Tests
             Assert.True(muted());
             Assert.True(item("Enabled").Checked);
         }
+
+        [Fact]
+        public void EnabledAgainEndsTheStreamAndUnmutesThenAThirdTimeStreams()
+        {
+            item("Enabled").PerformClick();
+            using( TcpClient client = accept() )
+            {
+                receive(client, 4);
+                item("Enabled").PerformClick();
+                while( client.GetStream().Read(new byte[4096], 0, 4096) > 0 )
+                {
+                }
+            }
+            Assert.False(muted());
+            Assert.False(item("Enabled").Checked);
+
+            item("Enabled").PerformClick();
+            using( TcpClient client = accept() )
+            {
+                Assert.Equal(new short[] { 13107, -6553 }, receive(client, 2));
+            }
+            Assert.True(muted());
+        }
+
+        [Fact]
+        public void VolumeOpensThePopupAboveTheCursorAndItsSliderScalesTheSamples()
+        {
+            Cursor.Position = new Point(400, 400);
+            item("Volume").PerformClick();
+
+            Assert.True(main.Visible);
+            Assert.Equal(new Point(400 - main.Width / 2, 400 - main.Height - 10), main.Location);
+            TrackBar slider = main.Controls.OfType<TrackBar>().Single();
+            Label label = main.Controls.OfType<Label>().Single();
+            Assert.Equal(80, slider.Value);
+            Assert.Equal("80%", label.Text);
+
+            slider.Value = 50;
+            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(slider, new object[] { EventArgs.Empty });
+            Assert.Equal("50%", label.Text);
+            item("Enabled").PerformClick();
+            using( TcpClient client = accept() )
+            {
+                Assert.Equal(new short[] { 8192, -4096, 16384, 0 }, receive(client, 4));
+            }
+        }
+
+        [Fact]
+        public void ReceiverDroppingTheConnectionGetsTheStreamAgainFromItsStart()
+        {
+            item("Enabled").PerformClick();
+            using( TcpClient client = accept() )
+            {
+                receive(client, 4);
+            }
+
+            using( TcpClient client = accept() )
+            {
+                Assert.Equal(new short[] { 13107, -6553, 26214, 0 }, receive(client, 4));
+            }
+            Assert.True(muted());
+        }
+
+        [Fact]
+        public void EnabledWithNoReceiverLeavesTheSpeakersUnmuted()
+        {
+            listener.Stop();
+
+            item("Enabled").PerformClick();
+
+            Assert.False(muted());
+        }
+
+        [Fact]
+        public void ExitWhileStreamingUnmutes()
+        {
+            item("Enabled").PerformClick();
+            using( accept() )
+            {
+                item("Exit").PerformClick();
+            }
+
+            Assert.False(muted());
+        }
     }
 }
