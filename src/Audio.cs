@@ -113,8 +113,9 @@ namespace PIAudioClient
             {
 
                 float floatSample = BitConverter.ToSingle(e.Buffer, bytes);
-                // At volume 80 the scale is 26214.4, so a sample of 0.5 becomes 13107.
-                short shortSample = (short)(floatSample * (32768f * (volume / 100.0f)));
+                // At volume 80 the scale is 26214.4, so a sample of 0.5 becomes 13107. Beyond the
+                // 16-bit range a sample is clipped to its end, not wrapped.
+                short shortSample = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, floatSample * (32768f * (volume / 100.0f))));
 
                 // Flushes before writing, so a full packet is sent only when another sample needs
                 // room. The packet length is even, so both bytes of a sample always fit.

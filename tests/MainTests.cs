@@ -132,6 +132,16 @@ namespace PIAudioClient.Tests
             using( TcpClient client = accept() )
             {
                 Assert.Equal(new short[] { 8192, -4096, 16384, 0 }, receive(client, 4));
+                item("Enabled").PerformClick();
+            }
+
+            // At 100 a full-scale sample is clipped to the largest 16-bit value, not wrapped.
+            slider.Value = 100;
+            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(slider, new object[] { EventArgs.Empty });
+            item("Enabled").PerformClick();
+            using( TcpClient client = accept() )
+            {
+                Assert.Equal(new short[] { 16384, -8192, 32767, 0 }, receive(client, 4));
             }
         }
 
