@@ -27,13 +27,16 @@ namespace PIAudioClient
             this.port = port;
         }
 
-        public void start()
+        /// <summary>
+        /// Returns false when the receiver can't be reached, so nothing streams.
+        /// </summary>
+        public bool start()
         {
             isRunning = true;
-            _start();
+            return _start();
         }
 
-        private void _start()
+        private bool _start()
         {
             try
             {
@@ -48,11 +51,12 @@ namespace PIAudioClient
                 sourceStream = new WasapiLoopbackCapture();
                 sourceStream.DataAvailable += new EventHandler<WaveInEventArgs>(DataAvailable);
                 sourceStream.StartRecording();
+                return true;
             }
             catch( Exception )
             {
                 _stop();
-                return;
+                return false;
             }
         }
         public void stop()
@@ -67,10 +71,11 @@ namespace PIAudioClient
             try
             {
                 setMute(false);
-                sourceStream.StopRecording();
-                sourceStream.Dispose();
-                stream.Close();
-                stream.Dispose();
+                // Null until a first start gets past Connect.
+                sourceStream?.StopRecording();
+                sourceStream?.Dispose();
+                stream?.Close();
+                stream?.Dispose();
                 client.Close();
             }
             catch( Exception )

@@ -76,9 +76,8 @@ namespace PIAudioClient
                 isRunning = false;
                 trayIcon.Icon = Properties.Resources.icon2;
             }
-            else
+            else if( audio.start() )
             {
-                audio.start();
                 buttonEnabled.Checked = true;
                 isRunning = true;
                 trayIcon.Icon = Properties.Resources.icon1;

@@ -169,6 +169,7 @@ namespace PIAudioClient.Tests
             item("Enabled").PerformClick();
 
             Assert.False(muted());
+            Assert.False(item("Enabled").Checked);
         }
 
         [Fact]
