@@ -20,6 +20,10 @@ namespace PIAudioClient
         private bool isRunning;
         private int volume = 80;
         private byte[] packet = new byte[PACKET_SIZE];
+        /// <summary>
+        /// 1 while a reconnect runs, so the writes that fail meanwhile start no other.
+        /// </summary>
+        private int reconnecting;
 
         public Audio( string address, int port )
         {
@@ -152,16 +156,22 @@ namespace PIAudioClient
             } 
             catch (Exception )
             {
-                // The reconnect runs off the thread that raised the write error. If stop() has
-                // cleared isRunning first, no restart happens.
+                // The reconnect runs off the thread that raised the write error, one at a time. If
+                // stop() has cleared isRunning first, no restart happens.
+                if( Interlocked.Exchange(ref reconnecting, 1) == 1 )
+                {
+                    return;
+                }
                 new Thread(() =>
                 {
                     if( !isRunning )
                     {
+                        reconnecting = 0;
                         return;
                     }
                     _stop();
                     _start();
+                    reconnecting = 0;
                 }).Start();
             }
         }
