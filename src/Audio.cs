@@ -91,9 +91,11 @@ namespace PIAudioClient
 
         private static void setMute( bool value )
         {
-            var enumerator = new MMDeviceEnumerator();
-            var device = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
-            device.AudioEndpointVolume.Mute = value;
+            using( var enumerator = new MMDeviceEnumerator() )
+            using( var device = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia) )
+            {
+                device.AudioEndpointVolume.Mute = value;
+            }
         }
 
         public void setVolume( int volume )

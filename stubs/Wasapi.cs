@@ -18,7 +18,7 @@ namespace NAudio.CoreAudioApi
         Multimedia
     }
 
-    public class MMDeviceEnumerator
+    public class MMDeviceEnumerator : IDisposable
     {
         // One device for the whole process, however many enumerators are made.
         private static readonly MMDevice defaultRender = new MMDevice();
@@ -27,9 +27,13 @@ namespace NAudio.CoreAudioApi
         {
             return defaultRender;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class MMDevice
+    public class MMDevice : IDisposable
     {
         private readonly AudioEndpointVolume volume = new AudioEndpointVolume();
 
@@ -39,6 +43,13 @@ namespace NAudio.CoreAudioApi
             {
                 return volume;
             }
+        }
+
+        /// <summary>
+        /// Releases nothing: the one device lives as long as the process, keeping its mute state.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
