@@ -33,9 +33,7 @@ namespace PIAudioClient
             }
             audio = new Audio(ADDRESS, PORT);
             ContextMenu main = new ContextMenu();
-            buttonEnabled = main.MenuItems.Add("Volume", new EventHandler(openVolume));
-            // This overwrites the reference to the Volume item, so buttonEnabled refers to the
-            // Enabled item. toggleRunning sets its check mark.
+            main.MenuItems.Add("Volume", new EventHandler(openVolume));
             buttonEnabled = main.MenuItems.Add("Enabled", new EventHandler(toggleRunning));
             main.MenuItems.Add("Exit", new EventHandler(this.OnExit));
 
