@@ -119,8 +119,7 @@ namespace PIAudioClient
             int step = sourceStream.WaveFormat.BlockAlign / sourceStream.WaveFormat.Channels;
             int packetPos = 0;
             int bytes = 0;
-            int bytesrecorded = e.BytesRecorded;
-            while( bytes < bytesrecorded )
+            while( bytes < e.BytesRecorded )
             {
 
                 float floatSample = BitConverter.ToSingle(e.Buffer, bytes);
