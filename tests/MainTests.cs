@@ -84,8 +84,8 @@ namespace PIAudioClient.Tests
             using( TcpClient client = accept() )
             {
                 Assert.Equal(new short[] { 13107, -6553, 26214, 0 }, receive(client, 4));
+                Assert.True(muted());
             }
-            Assert.True(muted());
             Assert.True(item("Enabled").Checked);
         }
 
@@ -108,8 +108,8 @@ namespace PIAudioClient.Tests
             using( TcpClient client = accept() )
             {
                 Assert.Equal(new short[] { 13107, -6553 }, receive(client, 2));
+                Assert.True(muted());
             }
-            Assert.True(muted());
         }
 
         [Fact]
@@ -157,8 +157,8 @@ namespace PIAudioClient.Tests
             using( TcpClient client = accept() )
             {
                 Assert.Equal(new short[] { 13107, -6553, 26214, 0 }, receive(client, 4));
+                Assert.True(muted());
             }
-            Assert.True(muted());
         }
 
         [Fact]
